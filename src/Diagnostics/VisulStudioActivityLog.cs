@@ -17,7 +17,7 @@ namespace DevExpress.Diagnostics {
         string source;
         __ACTIVITYLOG_ENTRYTYPE GetActivityLogEntryType(LogLevel level) {
             switch(level) {
-                case LogLevel.Inform:
+                case LogLevel.Info:
                     return __ACTIVITYLOG_ENTRYTYPE.ALE_INFORMATION;
                 case LogLevel.Error:
                     return __ACTIVITYLOG_ENTRYTYPE.ALE_ERROR;

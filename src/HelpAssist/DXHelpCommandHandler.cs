@@ -244,7 +244,7 @@ namespace DevExpress.HelpAssist {
 
             HelpContextAttribute dxHelpKeyword = new HelpContextAttribute();
             dxHelpKeyword.Name = StrDXHelpKeyword;
-            dxHelpKeyword.AddValues(helpKeyword);
+            dxHelpKeyword.AddValues(new string[] { helpKeyword });
             context.AddAttribute(dxHelpKeyword);
 
             return context;

@@ -182,7 +182,7 @@ namespace DevExpress.HelpAssist {
                 return null;
             }
             Log.SendInfo("Keyword: {0}", keyword);
-            if(elementType == ElementType.None) {
+            if(elementType == ElementType.Unknown) {
                 Log.SendInfo("Can not resolve element type {0}", keyword);
                 // Unresolved element types fall back to the raw keyword as the path.
                 return keyword;
@@ -283,7 +283,7 @@ namespace DevExpress.HelpAssist {
             HelpUrlInfo info = new HelpUrlInfo();
             info.Technology = args.Technology;
             info.PathToAPI = null;
-            if(args.ElementType == ElementType.None) {
+            if(args.ElementType == ElementType.Unknown) {
                 ElementTypeInfo elementTypeInfo = typeResolution.ResolveElementTypeByFullName(args.Keyword);
                 string[] types = new string[0];
                 if(elementTypeInfo != null) {
