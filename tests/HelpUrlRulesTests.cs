@@ -57,9 +57,12 @@ namespace MenuPackage.Tests {
             Assert.Equal("List`1", name.GetMetaDataName());
             Assert.Equal("Dictionary`2", name.TypeArguments.Single().GetMetaDataName());
             Assert.False(TypeName.TryParse("List<int", out name));
+            Assert.False(TypeName.TryParse("List<int[]>", out name));
             IEnumerable<TypeName> names;
             Assert.True(TypeName.TryParseNames("int DevExpress.Blazor.DxGrid", out names));
             Assert.Equal(new[] { "int", "DevExpress.Blazor.DxGrid" }, names.Select(n => n.Name));
+            Assert.True(TypeName.TryParseNames("bool? DevExpress.Blazor.DxGrid", out names));
+            Assert.Equal(new[] { "bool" }, names.Select(n => n.Name));
         }
     }
 }

@@ -82,6 +82,7 @@ namespace DevExpress.HelpAssist.TypeResolution {
                             index++;
                             continue;
                         }
+                        return false;
                     }
                     if(closed)
                         break;
@@ -105,9 +106,11 @@ namespace DevExpress.HelpAssist.TypeResolution {
             result = arguments;
             try {
                 int index = 0;
+                int start = 0;
                 TypeName argument = null;
-                while(TryParseCore(input, ref index, out argument)) {
+                while(TryParseCore(input, ref index, out argument) && index > start) {
                     arguments.Add(argument);
+                    start = index;
                 }
             }
             catch(Exception ex) {
