@@ -38,7 +38,6 @@ namespace VisualStudio {
             menuCommands = new OleMenuCommandService(this);
             IDte dte = CreateDte(version);
             services[typeof(DTE)] = dte;
-            services[typeof(SDTE)] = dte;
             services[typeof(SVsActivityLog)] = InteropProxy.Create<IVsActivityLog>(new Members {
                 { "LogEntry", args => WriteLogEntry(args) }
             });

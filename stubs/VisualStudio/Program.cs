@@ -4,18 +4,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 
 namespace VisualStudio {
     static class Program {
         const string StrQuit = "quit";
-        /// <summary>
-        /// The IDE finds the assemblies of a loaded package by name, wherever they were loaded from.
-        /// </summary>
-        static Assembly ehAssemblyResolve(object sender, ResolveEventArgs args) {
-            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(assembly => assembly.FullName == args.Name);
-        }
         static int Main(string[] args) {
             string version = "17.0";
             string packagePath = null;
@@ -32,7 +25,6 @@ namespace VisualStudio {
                 Console.Error.WriteLine("usage: VisualStudio.exe [--version 17.0] [--code-model Assembly.dll]... Package.dll");
                 return 2;
             }
-            AppDomain.CurrentDomain.AssemblyResolve += ehAssemblyResolve;
             Ide ide = new Ide(version, codeModelAssemblies, Console.Out);
             ide.Load(Assembly.LoadFrom(Path.GetFullPath(packagePath)));
             while(ide.Execute(Console.ReadLine() ?? StrQuit)) {

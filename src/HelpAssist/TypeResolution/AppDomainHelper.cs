@@ -4,8 +4,8 @@ using System.Reflection;
 
 namespace DevExpress.HelpAssist.TypeResolution {
     /// <summary>
-    /// A separate AppDomain based in the folder of the given assemblies, so that they load in it,
-    /// and unloaded with all it loaded.
+    /// A separate AppDomain based in the folder of the first given assembly, so that the assemblies
+    /// of that folder load in it, and unloaded with all it loaded.
     /// </summary>
     class AppDomainHelper {
         AppDomain domain;
