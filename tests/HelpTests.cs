@@ -30,6 +30,15 @@ namespace MenuPackage.Tests {
         }
 
         [Fact]
+        public void AStartedHelpHandlerStopsTheOneRunningBefore() {
+            using(PackageHost host = new PackageHost()) {
+                host.Package.StartHelpCommandHandler();
+                host.Run("F1 DevExpress.Sample.Widget");
+                Assert.Single(host.Recorder.Messages, message => message.StartsWith(StrHelpUrl));
+            }
+        }
+
+        [Fact]
         public void HelpCommandShowsHelpForItsArgument() {
             using(PackageHost host = new PackageHost()) {
                 host.Run("Help.ShowOnlineHelp DevExpress.Sample.WidgetKind");

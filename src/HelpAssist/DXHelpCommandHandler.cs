@@ -155,7 +155,7 @@ namespace DevExpress.HelpAssist {
         }
 
         /// <summary>
-        /// Runs on a worker thread so the blocking Quick Info query does not hold up the command.
+        /// Runs on a worker thread so the Quick Info query does not hold up the command.
         /// The caller has already cancelled the default F1 before the result is known.
         /// </summary>
         void StartBrowserAsyncForDxBlazorContext(DTE2 dte, HelpContext context) {
@@ -317,7 +317,7 @@ namespace DevExpress.HelpAssist {
         /// </summary>
         public void Start() {
             if(mInstance != null)
-                Stop();
+                mInstance.Stop();
             mInstance = this;
             StartCommandEvents();
         }

@@ -314,11 +314,12 @@ namespace DevExpress.HelpAssist {
                 // query runs.
                 ITrackingPoint trackingPoint = textVew.TextSnapshot.CreateTrackingPoint(caretPosition, PointTrackingMode.Positive);
 
-                // The third argument is the cancellation token, and null is passed for it. Reading
-                // Result below blocks the calling thread until the query completes.
+                // The third argument is the cancellation token, and null is passed for it. The query
+                // is awaited, so Result below is read without blocking the calling thread.
                 object getQuickInfoItemsAsyncResult = getQuickInfoItemsAsyncMethod.Invoke(quickInfoBroker, new object[] { textVew, trackingPoint, null });
                 if(getQuickInfoItemsAsyncResult == null)
                     return null;
+                await (Task)getQuickInfoItemsAsyncResult;
                 Type getQuickInfoItemsAsyncResultType = getQuickInfoItemsAsyncResult.GetType();
                 PropertyInfo resultProperty = getQuickInfoItemsAsyncResultType.GetProperty(StrResultPropertyName);
                 if(resultProperty == null)

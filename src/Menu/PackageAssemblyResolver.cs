@@ -64,18 +64,21 @@ namespace DevExpress.Menu {
         }
         /// <summary>
         /// A null entry is added before resolving, so a nested resolve of the same name during
-        /// loading returns null instead of recursing.
+        /// loading returns null instead of recursing. Another thread waits for the lock and then
+        /// finds the result.
         /// </summary>
         Assembly TryToResovleAssembly(string assemblyName) {
             if(!CanResolveAssembly(assemblyName))
                 return null;
-            Assembly assembly;
-            if(assemblyMap.TryGetValue(assemblyName, out assembly))
+            lock(assemblyMap) {
+                Assembly assembly;
+                if(assemblyMap.TryGetValue(assemblyName, out assembly))
+                    return assembly;
+                assemblyMap.Add(assemblyName, assembly);
+                assembly = TryToResolveNewAssembly(assemblyName);
+                assemblyMap[assemblyName] = assembly;
                 return assembly;
-            assemblyMap.Add(assemblyName, assembly);
-            assembly = TryToResolveNewAssembly(assemblyName);
-            assemblyMap[assemblyName] = assembly;
-            return assembly;
+            }
         }
         Assembly ehCurrentDomainAssemblyResolve(object sender, ResolveEventArgs args) {
             try {

@@ -80,18 +80,27 @@ namespace DevExpress.HelpAssist.TypeResolution {
                 elementInformation.AddParameterTypes(parameterTypes);
             return elementInformation;
         }
+        [ThreadStatic]
+        static bool mResolving;
         /// <summary>
         /// Resolves by display name in the current domain; a failed load is logged and null lets
-        /// the runtime report its own error.
+        /// the runtime report its own error. The load raises this event again when it fails, and
+        /// that nested raise gives null instead of recursing.
         /// </summary>
         Assembly ehAssemblyResolve(object sender, ResolveEventArgs args) {
+            if(mResolving)
+                return null;
             try {
+                mResolving = true;
                 string assemblyName = args.Name;
                 Assembly resolvedAssembly = Assembly.Load(assemblyName);
                 return resolvedAssembly;
             }
             catch(Exception ex) {
                 Log.SendException(ex);
+            }
+            finally {
+                mResolving = false;
             }
             return null;
         }

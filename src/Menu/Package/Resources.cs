@@ -45,7 +45,7 @@ namespace DevExpress.Menu.Package {
         /// <summary>
         /// The activity log is set up first so later steps can log. The resolver is started before
         /// anything that touches notification types so those assemblies are found beside the
-        /// package. Any exception is swallowed so base initialization still runs.
+        /// package. Any exception is logged, and base initialization still runs.
         /// </summary>
         protected override async System.Threading.Tasks.Task InitializeAsync(System.Threading.CancellationToken cancellationToken, IProgress<Microsoft.VisualStudio.Shell.ServiceProgressData> progress) {
             try {
@@ -63,7 +63,8 @@ namespace DevExpress.Menu.Package {
                 StartEventTracker();
                 StartHelpCommandHandler();
             }
-            catch(Exception) {
+            catch(Exception e) {
+                LogException(e);
             }
              await base.InitializeAsync(cancellationToken, progress);
         }
