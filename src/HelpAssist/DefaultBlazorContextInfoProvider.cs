@@ -278,8 +278,8 @@ namespace DevExpress.HelpAssist {
                 IComponentModel componentModel = GetComponentModel();
                 if(componentModel == null)
                     return null;
-                IWpfTextView textVew = GetActiveWpfTextView();
-                if(textVew == null)
+                IWpfTextView textView = GetActiveWpfTextView();
+                if(textView == null)
                     return null;
 
                 // The broker type is cached only once it has been found, so a lookup that fails is
@@ -309,14 +309,14 @@ namespace DevExpress.HelpAssist {
                 if(getQuickInfoItemsAsyncMethod == null)
                     return null;
 
-                var caretPosition = textVew.Caret.Position.BufferPosition.Position;
+                var caretPosition = textView.Caret.Position.BufferPosition.Position;
                 // Positive tracking keeps the point after any text inserted at the caret while the
                 // query runs.
-                ITrackingPoint trackingPoint = textVew.TextSnapshot.CreateTrackingPoint(caretPosition, PointTrackingMode.Positive);
+                ITrackingPoint trackingPoint = textView.TextSnapshot.CreateTrackingPoint(caretPosition, PointTrackingMode.Positive);
 
                 // The third argument is the cancellation token, and null is passed for it. The query
                 // is awaited, so Result below is read without blocking the calling thread.
-                object getQuickInfoItemsAsyncResult = getQuickInfoItemsAsyncMethod.Invoke(quickInfoBroker, new object[] { textVew, trackingPoint, null });
+                object getQuickInfoItemsAsyncResult = getQuickInfoItemsAsyncMethod.Invoke(quickInfoBroker, new object[] { textView, trackingPoint, null });
                 if(getQuickInfoItemsAsyncResult == null)
                     return null;
                 await (Task)getQuickInfoItemsAsyncResult;

@@ -51,10 +51,10 @@ namespace DevExpress.HelpAssist {
             try {
                 // High-priority attributes are added first, so GetAttribute finds them before the
                 // general attributes of the same name.
-                var hpcol = contextAttributes.HighPriorityAttributes;
-                if(hpcol != null) {
-                    hpcol.Refresh();
-                    LoadAttributes(context, hpcol);
+                var highPriorityAttributes = contextAttributes.HighPriorityAttributes;
+                if(highPriorityAttributes != null) {
+                    highPriorityAttributes.Refresh();
+                    LoadAttributes(context, highPriorityAttributes);
                 }
                 LoadAttributes(context, contextAttributes);
                 

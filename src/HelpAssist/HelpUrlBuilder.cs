@@ -74,7 +74,7 @@ namespace DevExpress.HelpAssist {
             return filteredValues;
         }
 
-        string GetDXHelpKeywodValue(HelpContext context) {
+        string GetDXHelpKeywordValue(HelpContext context) {
             return GetKeywordValue(context, StrDXHelpKeyword);
         }
         string GetFirstKeywordValue(HelpContext context) {
@@ -85,11 +85,11 @@ namespace DevExpress.HelpAssist {
             HelpContextAttribute attribute = context.GetAttribute(keywordName);
             if(attribute == null)
                 return null;
-            IEnumerable<string> keywordVales = FilterDevExpressKeywordValues(attribute.Values);
-            if(keywordVales == null)
+            IEnumerable<string> keywordValues = FilterDevExpressKeywordValues(attribute.Values);
+            if(keywordValues == null)
                 return null;
             // Null when no value survives the filter.
-            return keywordVales.FirstOrDefault();
+            return keywordValues.FirstOrDefault();
         }
         bool IsDevExpressAPI(string keyword) {
             if(string.IsNullOrEmpty(keyword))
@@ -319,7 +319,7 @@ namespace DevExpress.HelpAssist {
         public string GetHelpUrl(HelpContext context) {
             if(context == null)
                 return null;
-            string keyword = GetDXHelpKeywodValue(context);
+            string keyword = GetDXHelpKeywordValue(context);
             if(string.IsNullOrEmpty(keyword)) {
                 keyword = GetFirstKeywordValue(context);
             }

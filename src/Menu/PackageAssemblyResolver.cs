@@ -67,7 +67,7 @@ namespace DevExpress.Menu {
         /// loading returns null instead of recursing. Another thread waits for the lock and then
         /// finds the result.
         /// </summary>
-        Assembly TryToResovleAssembly(string assemblyName) {
+        Assembly TryToResolveAssembly(string assemblyName) {
             if(!CanResolveAssembly(assemblyName))
                 return null;
             lock(assemblyMap) {
@@ -82,7 +82,7 @@ namespace DevExpress.Menu {
         }
         Assembly ehCurrentDomainAssemblyResolve(object sender, ResolveEventArgs args) {
             try {
-                return TryToResovleAssembly(args.Name);
+                return TryToResolveAssembly(args.Name);
             }
             catch(Exception) {
             }

@@ -24,7 +24,7 @@ namespace DevExpress.HelpAssist.TypeResolution {
             ParameterInfo[] parameters = method.GetParameters();
             if(parameters == null)
                 return new string[0];
-            List<string> indexTypes = new List<string>();
+            List<string> parameterTypes = new List<string>();
             try {
                 foreach(ParameterInfo parameter in parameters) {
                     if(parameter == null)
@@ -35,13 +35,13 @@ namespace DevExpress.HelpAssist.TypeResolution {
                     // FullName can be null for generic parameters such as T, so the array may hold
                     // null entries.
                     string typeName = type.FullName;
-                    indexTypes.Add(typeName);
+                    parameterTypes.Add(typeName);
                 }
             }
             catch(Exception ex) {
                 Log.SendException(ex);
             }
-            return indexTypes.ToArray();
+            return parameterTypes.ToArray();
         }
         /// <summary>
         /// Splits at the last dot, so "Ns.Type.Member" gives type "Ns.Type" and member "Member"; a

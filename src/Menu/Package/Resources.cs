@@ -49,8 +49,8 @@ namespace DevExpress.Menu.Package {
         /// </summary>
         protected override async System.Threading.Tasks.Task InitializeAsync(System.Threading.CancellationToken cancellationToken, IProgress<Microsoft.VisualStudio.Shell.ServiceProgressData> progress) {
             try {
-                var obj = await this.GetServiceAsync(typeof(SVsActivityLog));
-                Diagnostics.VisulStudioActivityLog.Initialize(obj as Microsoft.VisualStudio.Shell.Interop.IVsActivityLog);
+                var activityLog = await this.GetServiceAsync(typeof(SVsActivityLog));
+                Diagnostics.VisulStudioActivityLog.Initialize(activityLog as Microsoft.VisualStudio.Shell.Interop.IVsActivityLog);
                 StartPackageAssemblyResolver();
                 StartNotificationsMenuItem();
                 if(CanStartNotificationService()) {
