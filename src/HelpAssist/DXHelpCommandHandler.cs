@@ -146,8 +146,7 @@ namespace DevExpress.HelpAssist {
                 if(parsedPropTypeName == null)
                     return null;
 
-                string typeNameMeta = parsedPropTypeName.GetMetaDataName();
-                string helpKeyword = typeNameMeta;
+                string helpKeyword = parsedPropTypeName.GetMetaDataName();
                 if(!string.IsNullOrEmpty(blazorContextInfo.PropName))
                     helpKeyword += "." + blazorContextInfo.PropName;
                 return helpKeyword;

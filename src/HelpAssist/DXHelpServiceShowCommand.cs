@@ -23,7 +23,7 @@ namespace DevExpress.HelpAssist {
             // command service is available.
             OleMenuCommandService commandService = ((IAsyncServiceProvider)serviceProvider).GetServiceAsync(typeof(IMenuCommandService)).Result as OleMenuCommandService;
             if(commandService != null) {
-                CommandID menuCommandID = new CommandID(GuidList.guidCmdSet, (int)CommandId);
+                CommandID menuCommandID = new CommandID(GuidList.guidCmdSet, CommandId);
                 OleMenuCommand menuItem = new OleMenuCommand(ShowHelpCommandHandler, menuCommandID);
                 menuItem.ParametersDescription = "HelpKeyword";
                 try {

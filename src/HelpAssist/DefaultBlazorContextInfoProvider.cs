@@ -94,8 +94,7 @@ namespace DevExpress.HelpAssist {
             int hr = monitorSelection.GetCurrentElementValue((uint)VSConstants.VSSELELEMID.SEID_DocumentFrame, out value);
             if(!ErrorHandler.Succeeded(hr))
                 return null;
-            IVsWindowFrame windowFrame = value as IVsWindowFrame;
-            return windowFrame;
+            return value as IVsWindowFrame;
         }
 
         /// <summary>
@@ -350,11 +349,10 @@ namespace DevExpress.HelpAssist {
                 if(string.IsNullOrEmpty(typeName))
                     return null;
                 if(string.IsNullOrEmpty(propName)) {
-                    BlazorContextInfo typeInfo = new BlazorContextInfo() {
+                    return new BlazorContextInfo() {
                         TypeName = typeName,
                         IsTypeName = true
                     };
-                    return typeInfo;
                 }
 
                 // Joins return type and owner type with a space. For example, return type "int"
@@ -369,13 +367,11 @@ namespace DevExpress.HelpAssist {
                     propTypeName += typeName;
                 }
 
-                BlazorContextInfo context = new BlazorContextInfo() {
+                return new BlazorContextInfo() {
                     IsTypeName = false,
                     PropName = propName,
                     TypeName = propTypeName
                 };
-
-                return context;
             }
             catch(Exception ex) {
                 Log.SendException(ex);

@@ -15,8 +15,7 @@ namespace DevExpress.HelpAssist {
                 new CodeElementHelpTypeResolutionService(dte);
             HelpUrlBuilder builder = new HelpUrlBuilder(typeResolutionService);
 
-            string url = builder.GetHelpUrl(context);
-            return url;
+            return builder.GetHelpUrl(context);
         }
     }
 }

@@ -36,8 +36,7 @@ namespace DevExpress.HelpAssist {
             // Out-of-range or negative indexes return null instead of throwing.
             if(valueIndex >= attribute.Values.Count())
                 return null;
-            string result = attribute.Values.ElementAt(valueIndex);
-            return result;
+            return attribute.Values.ElementAt(valueIndex);
         }
 
         public bool KeywordValueEquals(int index, string value) {

@@ -344,8 +344,7 @@ namespace DevExpress.HelpAssist {
                 Log.SendInfo("Can not determine help url info");
                 return null;
             }
-            string utmPath = StrUtmPostfix;
-            return StrBaseUrl + info.Technology + StrSlash + info.PathToAPI + utmPath;
+            return StrBaseUrl + info.Technology + StrSlash + info.PathToAPI + StrUtmPostfix;
         }
     }
 }

@@ -56,8 +56,7 @@ namespace DevExpress.Menu {
         /// </summary>
         Assembly LoadAssembly(string filePath) {
             try {
-                Assembly resolvedAssembly = Assembly.LoadFile(filePath);
-                return resolvedAssembly;
+                return Assembly.LoadFile(filePath);
             }
             catch(Exception) { }
             return null;

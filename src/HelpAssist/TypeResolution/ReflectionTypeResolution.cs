@@ -92,9 +92,7 @@ namespace DevExpress.HelpAssist.TypeResolution {
                 return null;
             try {
                 mResolving = true;
-                string assemblyName = args.Name;
-                Assembly resolvedAssembly = Assembly.Load(assemblyName);
-                return resolvedAssembly;
+                return Assembly.Load(args.Name);
             }
             catch(Exception ex) {
                 Log.SendException(ex);
@@ -106,9 +104,7 @@ namespace DevExpress.HelpAssist.TypeResolution {
         }
         Assembly ehReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args) {
             try {
-                string assemblyName = args.Name;
-                Assembly resolvedAssembly = Assembly.ReflectionOnlyLoad(assemblyName);
-                return resolvedAssembly;
+                return Assembly.ReflectionOnlyLoad(args.Name);
             }
             catch(Exception ex) {
                 Log.SendException(ex);

@@ -21,8 +21,7 @@ namespace DevExpress.Notifications.VSPackage {
             this.serviceProvider = serviceProvider;
         }
         IClientNotificationStorage GetRegistryStorage() {
-            var storage = new RegistryClientNotificationStorage();
-            return storage;
+            return new RegistryClientNotificationStorage();
         }
         bool NotificationsAreDisabled() {
             var storage = GetRegistryStorage();
