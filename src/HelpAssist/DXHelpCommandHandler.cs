@@ -22,8 +22,8 @@ namespace DevExpress.HelpAssist {
     /// </summary>
     internal class DXHelpCommandHandler {
         /// <summary>
-        /// F1 is identified by this command set together with id 377 in IsF1HelpCommand. Both must
-        /// match.
+        /// F1 is identified by this command set together with the F1Help command id in
+        /// IsF1HelpCommand. Both must match.
         /// </summary>
         const string StandardCommandSet97 = "{5EFC7975-14BC-11CF-9B2B-00AA00573819}";
 
@@ -82,7 +82,7 @@ namespace DevExpress.HelpAssist {
         }
 
         bool IsF1HelpCommand(string guid, int id) {
-            return guid == StandardCommandSet97 && id == 377;
+            return guid == StandardCommandSet97 && id == (int)VSConstants.VSStd97CmdID.F1Help;
         }
 
         HelpContext GetHelpContext(DTE2 dte) {
