@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Xml.Linq;
 using EnvDTE;
 using EnvDTE80;
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Members = System.Collections.Generic.Dictionary<string, System.Func<object[], object>>;
@@ -22,8 +23,8 @@ namespace VisualStudio {
         const string StrCommandTable = "VSPackage.vsct";
         const string StrF1 = "F1";
         const string StrQuit = "quit";
-        const string StrF1CommandSet = "{5EFC7975-14BC-11CF-9B2B-00AA00573819}";
-        const int F1CommandId = 377;
+        const string StrF1CommandSet = VSConstants.CMDSETID.StandardCommandSet97_string;
+        const int F1CommandId = (int)VSConstants.VSStd97CmdID.F1Help;
         readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
         readonly Dictionary<string, CommandID> commandNames = new Dictionary<string, CommandID>(StringComparer.OrdinalIgnoreCase);
         readonly List<Assembly> codeModelAssemblies;
